@@ -29,15 +29,14 @@ namespace BelraVex.BlameNotifier
         {
             public bool Equals(KeyValuePair<string, string> lhs, KeyValuePair<string, string> rhs)
             {
-                // Keys are compared case-insensitively under the current culture, while
-                // GetHashCode below hashes the whole pair. Intersect hashes before it compares, so
-                // a pair matches only when its hash is equal as well.
+                // Keys are compared case-insensitively under the current culture, and GetHashCode
+                // below hashes the key the same way, as Intersect hashes before it compares.
                 return string.Equals(lhs.Key, rhs.Key, StringComparison.CurrentCultureIgnoreCase);
             }
 
             public int GetHashCode(KeyValuePair<string, string> obj)
             {
-                return obj.GetHashCode();
+                return StringComparer.CurrentCultureIgnoreCase.GetHashCode(obj.Key);
             }
         }
 
@@ -138,14 +137,14 @@ namespace BelraVex.BlameNotifier
             })
             {
                 process.Start();
-                // The process is waited on before stdout is read. Output bigger than the pipe
-                // buffer can make p4 block while this method waits for it to exit.
-                process.WaitForExit();
+                // Stdout is read to its end before the process is waited on, so output bigger than
+                // the pipe buffer can't make p4 block.
                 string buffer;
                 while ((buffer = process.StandardOutput.ReadLine()) != null)
                 {
                     result.Add(buffer);
                 }
+                process.WaitForExit();
             }
 
             return result;
@@ -452,10 +451,9 @@ namespace BelraVex.BlameNotifier
                                         $"Regular expression doesn't match the blame format. Original string: {blameReport[error.ErrorInfo.LineNumber - 1]}. Regular expression: {regex}.");
                                     Logger.ErrorCode = 1;
                                 }
-                                // This return leaves the whole task, not just this warning.
-                                // Warnings of this file not yet handled are dropped from every
-                                // result list.
-                                return;
+                                // Only this warning is skipped; the file's next warnings are
+                                // still matched.
+                                continue;
                             }
 
                             var user = match.Groups["user"].Value.Trim();

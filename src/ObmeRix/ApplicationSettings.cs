@@ -145,4 +145,28 @@ namespace BelraVex.ObmeRix
     public delegate void Action();
 
     #endregion
+
+    /// <summary>
+    /// The settings file's contents, written and read with XmlSerializer.
+    /// </summary>
+    [Serializable]
+    public class ApplicationSettings
+    {
+        public string UserName { get; set; } = string.Empty;
+        public string SerialNumber { get; set; } = string.Empty;
+        /// <summary>
+        /// Error codes separated by spaces.
+        /// </summary>
+        public string DisableDetectableErrors { get; set; } = string.Empty;
+    }
+
+    /// <summary>
+    /// A settings file that can't be read; its message is shown to the user as it is.
+    /// </summary>
+    public class SettingsLoadException : Exception
+    {
+        public SettingsLoadException(string message, Exception innerException) : base(message, innerException)
+        {
+        }
+    }
 }

@@ -1,7 +1,57 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace BelraVex.ObmeRix.CommonTypes {
+	/// <summary>
+	/// The analyzer that issued a warning; the level filter names them GA, 64, OP, CS, MISRA,
+	/// AUTOSAR and OWASP.
+	/// </summary>
+	public enum AnalyzerType {
+		Unknown = 0,
+		General = 1,
+		Garsanor = 2,
+		Optimization = 3,
+		CustomerSpecific = 4,
+		MISRA = 5,
+		AUTOSAR = 6,
+		OWASP = 7
+	}
+
+	/// <summary>
+	/// One warning of the analyzer's report.
+	/// </summary>
+	public class ErrorInfo {
+		public String Message { get; set; } = String.Empty;
+		public String FileName { get; set; } = String.Empty;
+		public Int32 LineNumber { get; set; }
+		public UInt32 Level { get; set; }
+		public String ErrorCode { get; set; } = String.Empty;
+		public AnalyzerType AnalyzerType { get; set; }
+		public Boolean FalseAlarmMark { get; set; }
+		public UInt32 CweId { get; set; }
+		public String SastId { get; set; } = String.Empty;
+		public UInt32 CodePrev { get; set; }
+		public UInt32 CodeCurrent { get; set; }
+		public UInt32 CodeNext { get; set; }
+		public List<String> ProjectNames { get; set; } = new List<String>();
+
+		public ErrorInfo() {}
+
+		/// <summary>
+		/// projectNames holds the project names joined by '%', as the report stores them.
+		/// </summary>
+		public ErrorInfo(String message, String fileName, String projectNames) {
+			Message = message;
+			FileName = fileName;
+			ProjectNames = (projectNames ?? String.Empty).Split(new[] { '%' }, StringSplitOptions.RemoveEmptyEntries).ToList();
+		}
+
+		public String ToCWEString() {
+			return CweId == 0 ? String.Empty : "CWE-" + CweId;
+		}
+	}
+
 	[Serializable]
 	public class UniqueErrorInfoForVisualStudioPluginSuppressFilesCacheComparer : EqualityComparer<ErrorInfo> {
 		/// <summary>
