@@ -871,10 +871,10 @@ namespace BelraVex.BlameNotifier
                 FindDifferenceBlameUsersAndRecipientUsers(usersError, users);
                 // After this, users keeps only recipients who have at least one blamed warning.
                 // Each user keeps the address from the recipients list, because Intersect yields
-                // elements from the first sequence.
+                // elements from the first sequence, and is found ignoring case, as usersError is.
                 users = users.Intersect(usersError.ToDictionary(pair => pair.Key, pair => string.Empty),
                                         new RecipientsDictionaryKeyEqualityComparator())
-                             .ToDictionary(pair => pair.Key, pair => pair.Value);
+                             .ToDictionary(pair => pair.Key, pair => pair.Value, StringComparer.CurrentCultureIgnoreCase);
 
                 // Per-user renders are kept only so they can be reused in the full VIP report,
                 // which is why they are stored only when VIPs exist.

@@ -135,7 +135,10 @@ namespace BelraVex.BlameNotifier.Tests
 
         public static SimpleSmtpServer StartSmtp() => SimpleSmtpServer.Start(FreePort());
 
-        public static string Body(SmtpMessage mail) => mail.MessageParts[0].BodyData;
+        /// <summary>
+        /// netDumbster leaves SMTP's doubled leading dots in the body; HTML bodies here hold no "..".
+        /// </summary>
+        public static string Body(SmtpMessage mail) => mail.MessageParts[0].BodyData.Replace("..", ".");
 
         /// <summary>
         /// The mail to the address; exactly one is expected.
