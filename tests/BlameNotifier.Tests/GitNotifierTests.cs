@@ -77,19 +77,20 @@ namespace BelraVex.BlameNotifier.Tests
         }
 
         [Fact]
-        public void SortByDateGivesASectionPerDateWithUserAndRevision()
+        public void SortByDateGivesASectionPerDateAfterTheUndated()
         {
-            var repo = GitRepo(("John Smith", "js@x.com", new DateTime(2024, 3, 5), "a.c", "one\ntwo\n"),
-                               ("Ann Lee", "ann@x.com", new DateTime(2024, 3, 7), "a.c", "one\nTWO\n"));
+            // Git's blame pattern takes the date-like text of line 3 for the date, which doesn't parse.
+            var repo = GitRepo(("John Smith", "js@x.com", new DateTime(2024, 3, 5), "a.c", "one\ntwo\nsee 11-22-33\n"),
+                               ("Ann Lee", "ann@x.com", new DateTime(2024, 3, 7), "a.c", "one\nTWO\nsee 11-22-33\n"));
             var a = Path.Combine(repo, "a.c");
             var revision = Run(repo, "git", new[] { "log", "-1", "--format=%h" }).Trim().ToUpper();
             using var smtp = StartSmtp();
 
-            Notify(smtp.Configuration.Port, WriteReport(repo, new Warn(a, 1), new Warn(a, 2)), "-v", "Git", "--sortByDate",
+            Notify(smtp.Configuration.Port, WriteReport(repo, new Warn(a, 1), new Warn(a, 2), new Warn(a, 3, "V503")), "-v", "Git", "--sortByDate",
                    "-r", WriteFile(repo, "r.txt", "*Boss boss@x.com"));
 
             var body = Body(MailTo(smtp, "boss@x.com"));
-            var order = new[] { new DateTime(2024, 3, 7).ToShortDateString(), $"ANN LEE</font>, REV: {revision}",
+            var order = new[] { "MESSAGES WITH NO DATE", "V503", new DateTime(2024, 3, 7).ToShortDateString(), $"ANN LEE</font>, REV: {revision}",
                                 new DateTime(2024, 3, 5).ToShortDateString(), "JOHN SMITH</font>, REV: " }.Select(text => body.IndexOf(text)).ToList();
             Assert.DoesNotContain(-1, order);
             Assert.Equal(order.OrderBy(index => index), order);
