@@ -40,7 +40,7 @@ namespace BelraVex.BlameNotifier
         public string SmtpServer { get; set; }
 
         [Option('p', "port", Default = 25u, HelpText = "SMTP port.")]
-        public uint SmtpPort { get; set; } = 25;
+        public uint SmtpPort { get; set; }
 
         [Option('s', "sender", HelpText = "Sender's e-mail address.")]
         public string SmtpSender { get; set; }

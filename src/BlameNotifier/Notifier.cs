@@ -178,10 +178,11 @@ namespace BelraVex.BlameNotifier
                 {
                     // Both sources must hold an entry for every RecipientType, or the indexer
                     // throws KeyNotFoundException. When a name appears in both, the file's address
-                    // wins, because the file's pairs come first in Concat.
+                    // wins, because the file's pairs come first in Concat; names are grouped ignoring
+                    // case, as both lists hold them.
                     mergeResult.Add(type, recipientsFromFile[type]
                                             .Concat(recipientsFromVCS[type])
-                                            .GroupBy(kv => kv.Key)
+                                            .GroupBy(kv => kv.Key, StringComparer.CurrentCultureIgnoreCase)
                                             .ToDictionary(g => g.Key,
                                                           g => g.First().Value,
                                                           StringComparer.CurrentCultureIgnoreCase));

@@ -47,7 +47,7 @@ namespace BelraVex.BlameNotifier.Tests
 
                 smtp.ClearReceivedEmail();
                 Notify(smtp.Configuration.Port, Report, "-v", "Perforce", "--vcsBasedRecipientsList",
-                       "-r", WriteFile(Repo, "r.txt", "js other@x.com", "*boss boss@x.com"));
+                       "-r", WriteFile(Repo, "r.txt", "JS other@x.com", "*boss boss@x.com"));
 
                 Assert.Contains("V501", Body(MailTo(smtp, "other@x.com")));
                 Assert.Contains("V502", Body(MailTo(smtp, "ann@x.com")));

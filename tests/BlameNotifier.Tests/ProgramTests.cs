@@ -1,5 +1,6 @@
-using System.Diagnostics;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using BelraVex.ObmeRix;
 using Xunit;
 using static BelraVex.BlameNotifier.Tests.TestSupport;
@@ -13,15 +14,9 @@ namespace BelraVex.BlameNotifier.Tests
     {
         private static (int ExitCode, string Output) Start(string path, params string[] args)
         {
-            var info = new ProcessStartInfo("dotnet") { RedirectStandardOutput = true, RedirectStandardError = true };
-            info.ArgumentList.Add(Path.Combine(System.AppContext.BaseDirectory, "BlameNotifier.dll"));
-            foreach (var arg in args) info.ArgumentList.Add(arg);
-            info.Environment["PATH"] = path;
-            using var process = Process.Start(info);
-            var output = process.StandardOutput.ReadToEndAsync();
-            var error = process.StandardError.ReadToEnd();
-            process.WaitForExit();
-            return (process.ExitCode, output.Result + error);
+            var dll = Path.Combine(System.AppContext.BaseDirectory, "BlameNotifier.dll");
+            var (exitCode, output, errors) = TestSupport.Start(Folder, "dotnet", new[] { dll }.Concat(args), new Dictionary<string, string> { ["PATH"] = path });
+            return (exitCode, output + errors);
         }
 
         private static readonly string Folder = NewFolder();

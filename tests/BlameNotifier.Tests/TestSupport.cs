@@ -59,7 +59,7 @@ namespace BelraVex.BlameNotifier.Tests
             return path;
         }
 
-        public static string Run(string folder, string file, IEnumerable<string> args, IDictionary<string, string> env = null)
+        public static (int ExitCode, string Output, string Errors) Start(string folder, string file, IEnumerable<string> args, IDictionary<string, string> env = null)
         {
             var info = new ProcessStartInfo(file) { WorkingDirectory = folder, RedirectStandardOutput = true, RedirectStandardError = true };
             foreach (var arg in args) info.ArgumentList.Add(arg);
@@ -68,8 +68,14 @@ namespace BelraVex.BlameNotifier.Tests
             var output = process.StandardOutput.ReadToEndAsync();
             var error = process.StandardError.ReadToEnd();
             process.WaitForExit();
-            Assert.True(process.ExitCode == 0, $"{file} {string.Join(' ', args)}: {error}");
-            return output.Result;
+            return (process.ExitCode, output.Result, error);
+        }
+
+        public static string Run(string folder, string file, IEnumerable<string> args, IDictionary<string, string> env = null)
+        {
+            var (exitCode, output, errors) = Start(folder, file, args, env);
+            Assert.True(exitCode == 0, $"{file} {string.Join(' ', args)}: {errors}");
+            return output;
         }
 
         /// <summary>
