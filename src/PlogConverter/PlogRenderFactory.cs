@@ -14,17 +14,13 @@ namespace BelraVex.PlogConverter
         private readonly IEnumerable<ErrorInfoAdapter> _errors;
 
         /// <summary>
-        /// The warnings are filtered by the levels and disabled codes of the arguments, and by the
-        /// codes that the settings file disables. The HTML renderer logs nothing, so logger is not
-        /// kept.
+        /// The warnings are filtered by the levels and disabled codes of the arguments. The HTML
+        /// renderer logs nothing, so logger is not kept.
         /// </summary>
         public PlogRenderFactory(ParsedArguments parsedArgs, IEnumerable<ErrorInfoAdapter> errors, ILogger logger)
         {
             _parsedArgs = parsedArgs;
-            var settingsCodes = LoadSettings(parsedArgs.SettingsPath)?.DisableDetectableErrors
-                                    .Split(' ', StringSplitOptions.RemoveEmptyEntries) ?? Array.Empty<string>();
-            _errors = Utils.FilterErrors(errors, parsedArgs, (parsedArgs.DisabledErrorCodes ?? new List<string>()).Union(settingsCodes))
-                           .ToList();
+            _errors = Utils.FilterErrors(errors, parsedArgs, parsedArgs.DisabledErrorCodes).ToList();
         }
 
         /// <summary>
