@@ -424,10 +424,10 @@ namespace BelraVex.BlameNotifier
                             blameExternalErrorsBag.Add(ei);
 
                             // This exception is thrown on purpose and caught by the outer
-                            // ExternalException handler, which logs it and copies its ErrorCode (0
+                            // ExternalException handler, which logs it and copies its ErrorCode (1
                             // here) into Logger.ErrorCode. The errors list still holds all
                             // warnings, so they count as having no blame info.
-                            throw new ExternalException(string.Format(nonZero, " on the file \"" + prefixesPath + "\""), 0);
+                            throw new ExternalException(string.Format(nonZero, " on the file \"" + prefixesPath + "\""), 1);
                         }
                     }
 
@@ -946,7 +946,9 @@ namespace BelraVex.BlameNotifier
                                                             AddAttachementFiles(ref message);
                                                             // SmtpClient is not thread-safe, so sends from
                                                             // parallel tasks are serialized on it. Rendering
-                                                            // still runs in parallel.
+                                                            // still runs in parallel. Disposing the message
+                                                            // after the send closes its attachment files.
+                                                            using (message)
                                                             lock (notifier)
                                                             {
                                                                 notifier.Send(message);
@@ -1123,8 +1125,12 @@ namespace BelraVex.BlameNotifier
 
                         AddAttachementFiles(ref message);
                         // One message goes to all VIPs. This send is outside the lock because the
-                        // per-user tasks have all finished by now.
-                        notifier.Send(message);
+                        // per-user tasks have all finished by now. Disposing the message closes its
+                        // attachment files.
+                        using (message)
+                        {
+                            notifier.Send(message);
+                        }
 
                         if (OptionsBlameNotifier.Progress)
                         {

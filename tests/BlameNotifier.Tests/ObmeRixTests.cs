@@ -21,6 +21,7 @@ namespace BelraVex.BlameNotifier.Tests
 
             Assert.Contains("<Position lines=\"3,7\">/src/a.c</Position>", writer.ToString());
             Assert.Equal(positions, read);
+            Assert.Equal("a.c(3)|a.c(7)|b.c(1)", positions.ToString());
             Assert.True(new SourceFilePosition("|?|/a.c", 3) == new SourceFilePosition("|?|/a.c", 3));
             Assert.True(new SourceFilePosition("/a.c", 3) != new SourceFilePosition("/A.c", 3));
             Assert.Equal("a.c(3)", new SourceFilePosition("|?|/src/a.c", 3).ToString());

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Text;
 using Xunit;
 using static BelraVex.BlameNotifier.Tests.TestSupport;
 
@@ -10,11 +11,27 @@ namespace BelraVex.BlameNotifier.Tests
     /// </summary>
     public class PerforceTests
     {
-        private static readonly string Repo = GitRepo(("John Smith", "js@x.com", DateTime.Now.AddDays(-10), "a.c", "one\ntwo\n"),
-                                                      ("Ann Lee", "ann@x.com", DateTime.Now.AddDays(-1), "a.c", "one\nTWO\n"),
-                                                      ("No Mail", "nomail", DateTime.Now, "b.c", "x\n"));
+        private static readonly string Repo = WithManyUsers(GitRepo(("John Smith", "js@x.com", DateTime.Now.AddDays(-10), "a.c", "one\ntwo\n"),
+                                                                    ("Ann Lee", "ann@x.com", DateTime.Now.AddDays(-1), "a.c", "one\nTWO\n"),
+                                                                    ("No Mail", "nomail", DateTime.Now, "b.c", "x\n")));
         private static readonly string Report = WriteReport(Repo, new Warn(Path.Combine(Repo, "a.c"), 1, "V501"),
                                                             new Warn(Path.Combine(Repo, "a.c"), 2, "V502"));
+
+        /// <summary>
+        /// Adds empty commits by 2000 more authors, so that "p4 users" prints more than a pipe buffer holds.
+        /// </summary>
+        private static string WithManyUsers(string repo)
+        {
+            var branch = Run(repo, "git", new[] { "symbolic-ref", "HEAD" }).Trim();
+            var stream = new StringBuilder($"reset {branch}\nfrom {branch}^0\n\n");
+            for (var i = 0; i < 2000; i++)
+            {
+                stream.Append($"commit {branch}\ncommitter Developer {i} <dev{i}@x.com> {DateTimeOffset.Now.ToUnixTimeSeconds()} +0000\ndata 0\n\n");
+            }
+            var file = WriteFile(NewFolder(), "users.txt", stream.ToString());
+            Run(repo, "sh", new[] { "-c", "git fast-import --quiet < \"$0\"", file });
+            return repo;
+        }
 
         [Fact]
         public void PerforceBlamesEachUserWithoutDates()

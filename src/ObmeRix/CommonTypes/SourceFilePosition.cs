@@ -36,7 +36,8 @@ namespace BelraVex.ObmeRix.CommonTypes {
 		}
 
 		public override Int32 GetHashCode() {
-			return FilePath.GetHashCode() ^ LineNumber.GetHashCode();
+			// The path hashes under the same comparison as Equals, so positions that are equal hash alike.
+			return StringComparer.FromComparison(EnvironmentUtils.OSDependentPathComparisonOption).GetHashCode(FilePath) ^ LineNumber.GetHashCode();
 		}
 
 		public override String ToString()

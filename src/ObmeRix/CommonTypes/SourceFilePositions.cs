@@ -251,7 +251,7 @@ namespace BelraVex.ObmeRix.CommonTypes {
 		}
 
 		public override String ToString() {
-			IEnumerable<SourceFilePosition> positions = _positions.Skip(1);
+			IEnumerable<SourceFilePosition> positions = _positions;
 			return String.Join("|", positions);
 		}
 
