@@ -353,7 +353,7 @@ namespace BelraVex.BlameNotifier
                     // The path shown in reports keeps the spelling from the report, minus
                     // surrounding quotes. The path used on disk is the case-corrected one, with a
                     // symlink resolved to its target.
-                    var prefixesPath = pair.Key.Trim('\"');
+                    var displayPath = pair.Key.Trim('\"');
                     PathUtils.TryGetSymLinkTarget(normalizePath, out var pathForSymLink);
                     normalizePath = pathForSymLink ?? normalizePath;
                     if (!File.Exists(normalizePath))
@@ -363,8 +363,8 @@ namespace BelraVex.BlameNotifier
                         // The return happens before errors is reset, so the real warnings still
                         // land in the no-blame list.
                         var firstError = pair.Value.First();
-                        var errInfo = new ErrorInfo("File \"" + prefixesPath + "\" doesn't exist.",
-                                                    prefixesPath,
+                        var errInfo = new ErrorInfo("File \"" + displayPath + "\" doesn't exist.",
+                                                    displayPath,
                                                     string.Join("%", firstError.ErrorInfo.ProjectNames.ToArray()));
                         var fileNotFoundError = new ErrorInfoAdapter(errInfo)
                         {
@@ -415,7 +415,7 @@ namespace BelraVex.BlameNotifier
                             // template for two texts.
                             var nonZero = "Blame has exited with non-zero code{0}. Error message: \"" + errorMessage.ToString().Trim() + "\"";
                             var ei = new ErrorInfoAdapter(new ErrorInfo(string.Format(nonZero, string.Empty)
-                                                                       , prefixesPath
+                                                                       , displayPath
                                                                        , string.Join("%", firstError.ErrorInfo.ProjectNames.ToArray())))
                                     {
                                         FavIcon = firstError.FavIcon
@@ -427,7 +427,7 @@ namespace BelraVex.BlameNotifier
                             // ExternalException handler, which logs it and copies its ErrorCode (1
                             // here) into Logger.ErrorCode. The errors list still holds all
                             // warnings, so they count as having no blame info.
-                            throw new ExternalException(string.Format(nonZero, " on the file \"" + prefixesPath + "\""), 1);
+                            throw new ExternalException(string.Format(nonZero, " on the file \"" + displayPath + "\""), 1);
                         }
                     }
 
@@ -480,7 +480,7 @@ namespace BelraVex.BlameNotifier
                             if (Logger != null)
                             {
                                 Logger.LogError("" +
-                                    $"Blame report for file \"{prefixesPath}\" doesn't contain line {error.ErrorInfo.LineNumber}. " +
+                                    $"Blame report for file \"{displayPath}\" doesn't contain line {error.ErrorInfo.LineNumber}. " +
                                     $"Perhaps PVS-Studio Analysis Report hasn't been updated since the last commit");
                                 Logger.ErrorCode = 1;
                             }
@@ -804,29 +804,29 @@ namespace BelraVex.BlameNotifier
                     Logger?.Log($"{Environment.NewLine}No access to blame date in 'Perforce'");
                 }
 
-                foreach (var noBlameErr in blameInfoErrorsList)
+                foreach (var blameInfoError in blameInfoErrorsList)
                 {
                     // Date filtering and sorting apply only outside Perforce, whose blame output
                     // carries no usable date. Under Perforce, every blamed warning goes to its
                     // user.
                     if ((OptionsBlameNotifier.Vcs != VcsType.Perforce) && (OptionsBlameNotifier.SortByDate | isLastDaysMode))
                     {
-                        if (!noBlameErr.Date.HasValue)
+                        if (!blameInfoError.Date.HasValue)
                         {
-                            noDateInfoErrorsList.AddLast(noBlameErr.Error);
+                            noDateInfoErrorsList.AddLast(blameInfoError.Error);
                             continue;
                         }
 
                         // A warning older than the cut-off is dropped from both the date groups
                         // and the user's own report.
-                        if (isLastDaysMode && noBlameErr.Date < lastDate)
+                        if (isLastDaysMode && blameInfoError.Date < lastDate)
                         {
                             continue;
                         }
 
                         if (OptionsBlameNotifier.SortByDate)
                         {
-                            var blameDate = noBlameErr.Date.Value;
+                            var blameDate = blameInfoError.Date.Value;
 
                             if (!datesInfoErrorsList.ContainsKey(blameDate))
                             {
@@ -835,22 +835,22 @@ namespace BelraVex.BlameNotifier
 
                             // The key is "user|revision", and the full report splits it on '|' to
                             // get both parts back. A '|' inside a user name would shift them.
-                            var revUser = noBlameErr.User + '|' + noBlameErr.Revision;
+                            var revUser = blameInfoError.User + '|' + blameInfoError.Revision;
                             if (!datesInfoErrorsList[blameDate].ContainsKey(revUser))
                             {
                                 datesInfoErrorsList[blameDate].Add(revUser, new LinkedList<ErrorInfoAdapter>());
                             }
 
-                            datesInfoErrorsList[blameDate][revUser].AddLast(noBlameErr.Error);
+                            datesInfoErrorsList[blameDate][revUser].AddLast(blameInfoError.Error);
                         }
                     }
 
-                    if (!usersError.ContainsKey(noBlameErr.User))
+                    if (!usersError.ContainsKey(blameInfoError.User))
                     {
-                        usersError.Add(noBlameErr.User, new LinkedList<ErrorInfoAdapter>());
+                        usersError.Add(blameInfoError.User, new LinkedList<ErrorInfoAdapter>());
                     }
 
-                    usersError[noBlameErr.User].AddLast(noBlameErr.Error);
+                    usersError[blameInfoError.User].AddLast(blameInfoError.Error);
                 }
 
                 if (OptionsBlameNotifier.Progress)
@@ -882,7 +882,7 @@ namespace BelraVex.BlameNotifier
                 var userReports = new ConcurrentDictionary<string, string>(MaxTasks, InitialCapacity);
 
                 int count;
-                using (var notifier = new SmtpClient
+                using (var smtpClient = new SmtpClient
                 {
                     Port = (int)OptionsBlameNotifier.SmtpPort,
                     Host = OptionsBlameNotifier.SmtpServer,
@@ -949,9 +949,9 @@ namespace BelraVex.BlameNotifier
                                                             // still runs in parallel. Disposing the message
                                                             // after the send closes its attachment files.
                                                             using (message)
-                                                            lock (notifier)
+                                                            lock (smtpClient)
                                                             {
-                                                                notifier.Send(message);
+                                                                smtpClient.Send(message);
                                                             }
 
                                                             if (OptionsBlameNotifier.Progress)
@@ -1053,7 +1053,7 @@ namespace BelraVex.BlameNotifier
                         {
                             // Only the "MESSAGES" caption of this template is replaced, with each
                             // date as a heading above that date's user and revision reports.
-                            var workPatern = new StringBuilder()
+                            var dateHeadingTemplate = new StringBuilder()
                                 .AppendLine($@"<!DOCTYPE html PUBLIC ""-//W3C//DTD XHTML 1.0 Transitional//EN"" ""http://www.w3.org/TR/xhtml1/DTD/xhtml1-transitional.dtd"">")
                                 .AppendLine($@"<html xmlns=""http://www.w3.org/1999/xhtml"" lang=""en"">")
                                 .AppendLine($@"<head>")
@@ -1079,7 +1079,7 @@ namespace BelraVex.BlameNotifier
 
                             foreach (var pair in datesInfoErrorsList)
                             {
-                                fullReportStringBuilder.AppendLine($"{workPatern.Replace("MESSAGES", $"<font size=\"4\" color=\"black\" face=\"Arial\">{pair.Key.ToShortDateString()}</font>")}{Environment.NewLine}");
+                                fullReportStringBuilder.AppendLine($"{dateHeadingTemplate.Replace("MESSAGES", $"<font size=\"4\" color=\"black\" face=\"Arial\">{pair.Key.ToShortDateString()}</font>")}{Environment.NewLine}");
 
                                 foreach (var userPair in pair.Value)
                                 {
@@ -1129,7 +1129,7 @@ namespace BelraVex.BlameNotifier
                         // attachment files.
                         using (message)
                         {
-                            notifier.Send(message);
+                            smtpClient.Send(message);
                         }
 
                         if (OptionsBlameNotifier.Progress)
@@ -1173,10 +1173,10 @@ namespace BelraVex.BlameNotifier
         {
             // This comparison ignores case ordinally, while the recipient dictionaries use the
             // current culture, so in rare cultures the two can disagree.
-            var writeWarningUserName = usersError.Keys.Except(users.Keys, StringComparer.OrdinalIgnoreCase).ToList();
-            if (writeWarningUserName.Count > 0)
+            var unlistedUserNames = usersError.Keys.Except(users.Keys, StringComparer.OrdinalIgnoreCase).ToList();
+            if (unlistedUserNames.Count > 0)
             {
-                foreach (var userName in writeWarningUserName)
+                foreach (var userName in unlistedUserNames)
                 {
                     // Logger is used without a null check here, unlike elsewhere in this class.
                     Logger.Log($"Warning. User: {userName} is not in the recipient list.");
