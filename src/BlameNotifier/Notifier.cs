@@ -469,7 +469,7 @@ namespace BelraVex.BlameNotifier
 
                             if (!date.HasValue && OptionsBlameNotifier.Progress)
                             {
-                                Logger?.Log("Unknown date format: '" + dateString + "'"); ;
+                                Logger?.Log("Unknown date format: '" + dateString + "'");
                             }
 
                             var blameInfoErrorsItem = new ErrorInfoBlame(error, user, date, revision);
@@ -479,7 +479,7 @@ namespace BelraVex.BlameNotifier
                         {
                             if (Logger != null)
                             {
-                                Logger.LogError("" +
+                                Logger.LogError(
                                     $"Blame report for file \"{displayPath}\" doesn't contain line {error.ErrorInfo.LineNumber}. " +
                                     $"Perhaps PVS-Studio Analysis Report hasn't been updated since the last commit");
                                 Logger.ErrorCode = 1;
@@ -540,12 +540,11 @@ namespace BelraVex.BlameNotifier
             // paths as they were.
             parsedArgs.RenderInfo.SrcRoot = OptionsBlameNotifier.SrcRoot ?? "|?|";
 
-            var error = string.Empty;
             IDictionary<AnalyzerType, ISet<uint>> levels = new Dictionary<AnalyzerType, ISet<uint>>();
 
             if (OptionsBlameNotifier.AnalyzerLevelFilter != null &&
                 OptionsBlameNotifier.AnalyzerLevelFilter.Any() &&
-                !Utils.TryParseLevelFilters(OptionsBlameNotifier.AnalyzerLevelFilter, levels, out error))
+                !Utils.TryParseLevelFilters(OptionsBlameNotifier.AnalyzerLevelFilter, levels, out var error))
             {
                 throw new ArgumentException(error);
             }
@@ -721,11 +720,7 @@ namespace BelraVex.BlameNotifier
 
                 var recipients = GetRecipientsList();
 
-                var firstErrorWith81aCode = string.Empty;
-                var solutionName = string.Empty;
-                var messageSubject = string.Empty;
-
-                var errors = Utils.GetErrors(OptionsBlameNotifier.PlogPath, out firstErrorWith81aCode);
+                var errors = Utils.GetErrors(OptionsBlameNotifier.PlogPath, out var firstErrorWith81aCode);
                 // Warnings of unknown analyzer type are kept apart. They go only into the full
                 // report's first section, together with the synthetic not-found and blame-failure
                 // entries.
@@ -752,10 +747,10 @@ namespace BelraVex.BlameNotifier
                 // The solution name comes from the first V81a-style path when that file exists.
                 // Otherwise the report file's name is used.
                 firstErrorWith81aCode = firstErrorWith81aCode.Replace("|?|", parsedArgs.RenderInfo.SrcRoot);
-                solutionName = !string.IsNullOrWhiteSpace(firstErrorWith81aCode) && File.Exists(firstErrorWith81aCode)
+                var solutionName = !string.IsNullOrWhiteSpace(firstErrorWith81aCode) && File.Exists(firstErrorWith81aCode)
                                     ? Path.GetFileNameWithoutExtension(firstErrorWith81aCode)
                                     : Path.GetFileNameWithoutExtension(OptionsBlameNotifier.PlogPath);
-                messageSubject = string.IsNullOrWhiteSpace(OptionsBlameNotifier.MessageSubject)
+                var messageSubject = string.IsNullOrWhiteSpace(OptionsBlameNotifier.MessageSubject)
                     ? $"Full PVS-Studio Analysis Results for Solution: {solutionName}"
                     : OptionsBlameNotifier.MessageSubject;
 
@@ -956,7 +951,7 @@ namespace BelraVex.BlameNotifier
 
                                                             if (OptionsBlameNotifier.Progress)
                                                             {
-                                                                Logger?.Log(logMessage.ToString());
+                                                                Logger?.Log(logMessage);
                                                             }
                                                         }
                                                         catch (Exception ex) when (ex is ArgumentException ||

@@ -251,8 +251,7 @@ namespace BelraVex.ObmeRix.CommonTypes {
 		}
 
 		public override String ToString() {
-			IEnumerable<SourceFilePosition> positions = _positions;
-			return String.Join("|", positions);
+			return String.Join("|", _positions);
 		}
 
 		/// <summary>
